@@ -6,7 +6,7 @@ namespace FishFace40.Tests
 	// The stand-in interface in stubs/ is one plotter on M1..M3, so the tests share it and run one at a time.
 	public class FishStepTests : IDisposable
 	{
-		private FishStep fish = new FishStep(new int[,] { { 1, 30 }, { 3, 20 } });
+		private FishStep fish = new FishStep(new int[,] { { 1, 30 }, { 3, 20 }, { 4, 30 }, { 6, 20 } });
 
 		private int stepReport = -1;
 
@@ -61,6 +61,18 @@ namespace FishFace40.Tests
 			this.fish.PlotTo(Out.M1, 35, 5);
 			Assert.True(this.fish.MotCntl[0].outPos);
 			Assert.False(this.fish.MotCntl[2].outPos);
+		}
+
+		[Fact]
+		public void PlotterDrivesOnlyItsThreeOutputs()
+		{
+			// a step ends at R R R on the plotter's outputs, every other output keeps its bits
+			this.fish.SetMotors(0xFFFF);
+			this.fish.PlotDelta(Out.M3, 1, 1);
+			Assert.Equal(0xFC0F | 42 << 4, this.fish.Outputs);
+			this.fish.SetMotors(0xFFFF);
+			this.fish.PlotDelta(Out.M4, 1, 1);
+			Assert.Equal(0xF03F | 42 << 6, this.fish.Outputs);
 		}
 
 		[Fact]

@@ -41,7 +41,7 @@ namespace FishFace40
 		{
 			65472,
 			65283,
-			65295,
+			64527,
 			61503,
 			49407
 		};
@@ -63,8 +63,8 @@ namespace FishFace40
 			0,
 			2,
 			4,
-			8,
-			16
+			6,
+			8
 		};
 
 		private FishStep.StepDelegate stepChangeHandler;
