@@ -4,7 +4,6 @@
    The interface answers on COM1 only. */
 
 static int handle = -1;
-static int motors;
 /* each axis's position in quarter steps; home is at 0 or behind */
 static int quarters[2] = { 40, 40 };
 
@@ -59,10 +58,9 @@ int umSetMotors(int Handle, int MotorStatus)
 	{
 		return -1;
 	}
-	motors = MotorStatus;
 	for (axis = 0; axis < 2; axis++)
 	{
-		int to = phase(motors & 3, motors >> (axis + 1) * 2 & 3);
+		int to = phase(MotorStatus & 3, MotorStatus >> (axis + 1) * 2 & 3);
 		/* the rotor follows a phase one quarter ahead or behind it */
 		int step = (to - (quarters[axis] & 3) + 4) & 3;
 		if (to >= 0 && step == 1)
