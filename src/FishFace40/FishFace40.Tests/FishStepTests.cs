@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using Xunit;
 
 namespace FishFace40.Tests
@@ -41,6 +42,23 @@ namespace FishFace40.Tests
 			this.fish.StepHome(Out.M1);
 			this.fish.StepTo(Out.M1, 50);
 			Assert.Equal(30, this.fish.MotCntl[0].actPos);
+		}
+
+		[Fact]
+		public void EscapeKeyStopsMovement()
+		{
+			// Escape is held down on the X display that the README's test command starts with xvfb-run
+			this.fish.StepHome(Out.M1);
+			Process.Start("xdotool", "keydown Escape").WaitForExit();
+			try
+			{
+				this.fish.StepTo(Out.M1, 20);
+			}
+			finally
+			{
+				Process.Start("xdotool", "keyup Escape").WaitForExit();
+			}
+			Assert.Equal(1, this.fish.MotCntl[0].actPos);
 		}
 
 		[Fact]
