@@ -79,6 +79,9 @@ namespace FishFace40.Tests
 			this.fish.PlotTo(Out.M1, 35, 5);
 			Assert.True(this.fish.MotCntl[0].outPos);
 			Assert.False(this.fish.MotCntl[2].outPos);
+			Assert.Equal(new int[] { 35, 5 }, this.plotReport);
+			this.fish.PlotTo(Out.M1, 5, 25);
+			Assert.Equal(new int[] { 5, 25 }, this.plotReport);
 		}
 
 		[Fact]

@@ -397,11 +397,13 @@ namespace FishFace40
 			this.BereichsLimit(MotNr);
 			if (this.Xout(MotNr))
 			{
+				this.YactDec(MotNr);
 				this.YPlusSchritt(MotNr);
 				return;
 			}
 			if (this.Yout(MotNr))
 			{
+				this.XactDec(MotNr);
 				this.XPlusSchritt(MotNr);
 				return;
 			}
@@ -421,11 +423,13 @@ namespace FishFace40
 			this.BereichsLimit(MotNr);
 			if (this.Xout(MotNr))
 			{
+				this.YactInc(MotNr);
 				this.YMinusSchritt(MotNr);
 				return;
 			}
 			if (this.Yout(MotNr))
 			{
+				this.XactDec(MotNr);
 				this.XPlusSchritt(MotNr);
 				return;
 			}
@@ -446,11 +450,13 @@ namespace FishFace40
 			this.BereichsLimit(MotNr);
 			if (this.Xout(MotNr))
 			{
+				this.YactInc(MotNr);
 				this.YMinusSchritt(MotNr);
 				return;
 			}
 			if (this.Yout(MotNr))
 			{
+				this.XactInc(MotNr);
 				this.XMinusSchritt(MotNr);
 				return;
 			}
@@ -470,11 +476,13 @@ namespace FishFace40
 			this.BereichsLimit(MotNr);
 			if (this.Xout(MotNr))
 			{
+				this.YactDec(MotNr);
 				this.YPlusSchritt(MotNr);
 				return;
 			}
 			if (this.Yout(MotNr))
 			{
+				this.XactInc(MotNr);
 				this.XMinusSchritt(MotNr);
 				return;
 			}
