@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
@@ -66,10 +65,6 @@ namespace FishFace40
 			6,
 			8
 		};
-
-		private FishStep.StepDelegate stepChangeHandler;
-
-		private FishStep.PlotDelegate plotChangeHandler;
 
 		private int EndNrX(int MotNr)
 		{
@@ -147,33 +142,9 @@ namespace FishFace40
 			return actPos;
 		}
 
-		public event FishStep.StepDelegate StepChange
-		{
-			[MethodImpl(MethodImplOptions.Synchronized)]
-			add
-			{
-				this.stepChangeHandler = (FishStep.StepDelegate)Delegate.Combine(this.stepChangeHandler, value);
-			}
-			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove
-			{
-				this.stepChangeHandler = (FishStep.StepDelegate)Delegate.Remove(this.stepChangeHandler, value);
-			}
-		}
+		public event FishStep.StepDelegate StepChange;
 
-		public event FishStep.PlotDelegate PlotChange
-		{
-			[MethodImpl(MethodImplOptions.Synchronized)]
-			add
-			{
-				this.plotChangeHandler = (FishStep.PlotDelegate)Delegate.Combine(this.plotChangeHandler, value);
-			}
-			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove
-			{
-				this.plotChangeHandler = (FishStep.PlotDelegate)Delegate.Remove(this.plotChangeHandler, value);
-			}
-		}
+		public event FishStep.PlotDelegate PlotChange;
 
 		public FishStep(int[,] MotList)
 		{
@@ -260,10 +231,10 @@ namespace FishFace40
 							return;
 						}
 						num++;
-						if (this.stepChangeHandler != null && num == 10)
+						if (this.StepChange != null && num == 10)
 						{
 							num = 0;
-							this.stepChangeHandler(this, MotNr, this.Xact(MotNr));
+							this.StepChange(this, MotNr, this.Xact(MotNr));
 						}
 					}
 				}
@@ -282,16 +253,16 @@ namespace FishFace40
 							return;
 						}
 						num++;
-						if (this.stepChangeHandler != null && num == 10)
+						if (this.StepChange != null && num == 10)
 						{
 							num = 0;
-							this.stepChangeHandler(this, MotNr, this.Xact(MotNr));
+							this.StepChange(this, MotNr, this.Xact(MotNr));
 						}
 					}
 				}
-				if (this.stepChangeHandler != null)
+				if (this.StepChange != null)
 				{
-					this.stepChangeHandler(this, MotNr, this.Xact(MotNr));
+					this.StepChange(this, MotNr, this.Xact(MotNr));
 				}
 			}
 			catch (FishFaceException)
@@ -698,15 +669,15 @@ namespace FishFace40
 						}
 					}
 					num6++;
-					if (this.plotChangeHandler != null && num6 == 10)
+					if (this.PlotChange != null && num6 == 10)
 					{
 						num6 = 0;
-						this.plotChangeHandler(this, MotNr, this.Xact(MotNr), this.Yact(MotNr));
+						this.PlotChange(this, MotNr, this.Xact(MotNr), this.Yact(MotNr));
 					}
 				}
-				if (this.plotChangeHandler != null)
+				if (this.PlotChange != null)
 				{
-					this.plotChangeHandler(this, MotNr, this.Xact(MotNr), this.Yact(MotNr));
+					this.PlotChange(this, MotNr, this.Xact(MotNr), this.Yact(MotNr));
 				}
 			}
 			catch (FishFaceException)
