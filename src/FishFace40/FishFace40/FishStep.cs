@@ -108,38 +108,22 @@ namespace FishFace40
 
 		private int XactInc(int MotNr)
 		{
-			FishStep.MotWerte[] motCntl = this.MotCntl;
-			int index = MotNr - 1;
-			int actPos;
-			motCntl[index].actPos = (actPos = motCntl[index].actPos) + 1;
-			return actPos;
+			return this.MotCntl[MotNr - 1].actPos++;
 		}
 
 		private int XactDec(int MotNr)
 		{
-			FishStep.MotWerte[] motCntl = this.MotCntl;
-			int index = MotNr - 1;
-			int actPos;
-			motCntl[index].actPos = (actPos = motCntl[index].actPos) - 1;
-			return actPos;
+			return this.MotCntl[MotNr - 1].actPos--;
 		}
 
 		private int YactInc(int MotNr)
 		{
-			FishStep.MotWerte[] motCntl = this.MotCntl;
-			int index = MotNr + 1;
-			int actPos;
-			motCntl[index].actPos = (actPos = motCntl[index].actPos) + 1;
-			return actPos;
+			return this.MotCntl[MotNr + 1].actPos++;
 		}
 
 		private int YactDec(int MotNr)
 		{
-			FishStep.MotWerte[] motCntl = this.MotCntl;
-			int index = MotNr + 1;
-			int actPos;
-			motCntl[index].actPos = (actPos = motCntl[index].actPos) - 1;
-			return actPos;
+			return this.MotCntl[MotNr + 1].actPos--;
 		}
 
 		public event FishStep.StepDelegate StepChange;
