@@ -301,12 +301,10 @@ namespace FishFace40
 
 		private void Zyklus(int MotNr, params FishStep.MotS[] Befehle)
 		{
-			FishStep.MotS[] array = Befehle;
-			for (int i = 0; i < array.Length; i++)
+			foreach (FishStep.MotS befehl in Befehle)
 			{
-				FishStep.MotS motS = array[i];
 				int motors = base.Outputs & this.MotMaske[MotNr - 1];
-				base.SetMotors(motors | this.BefMaske[(int)motS] << this.MotShift[MotNr - 1]);
+				base.SetMotors(motors | this.BefMaske[(int)befehl] << this.MotShift[MotNr - 1]);
 				base.Pause(10);
 			}
 		}
