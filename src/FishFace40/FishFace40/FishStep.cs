@@ -199,7 +199,7 @@ namespace FishFace40
 		{
 			try
 			{
-				int num = 0;
+				int stepCount = 0;
 				if (Xabs > this.Xact(MotNr))
 				{
 					while (this.Xact(MotNr) < Xabs)
@@ -214,10 +214,10 @@ namespace FishFace40
 						{
 							return;
 						}
-						num++;
-						if (this.StepChange != null && num == 10)
+						stepCount++;
+						if (this.StepChange != null && stepCount == 10)
 						{
-							num = 0;
+							stepCount = 0;
 							this.StepChange(this, MotNr, this.Xact(MotNr));
 						}
 					}
@@ -236,10 +236,10 @@ namespace FishFace40
 						{
 							return;
 						}
-						num++;
-						if (this.StepChange != null && num == 10)
+						stepCount++;
+						if (this.StepChange != null && stepCount == 10)
 						{
-							num = 0;
+							stepCount = 0;
 							this.StepChange(this, MotNr, this.Xact(MotNr));
 						}
 					}
@@ -577,13 +577,13 @@ namespace FishFace40
 		{
 			try
 			{
-				int num = Math.Abs(Xrel);
-				int num2 = Math.Abs(Yrel);
-				int num3 = 0;
-				int num4 = 0;
-				int num5 = 0;
-				int num6 = 0;
-				while (num3 != num || num4 != num2)
+				int xSteps = Math.Abs(Xrel);
+				int ySteps = Math.Abs(Yrel);
+				int xDone = 0;
+				int yDone = 0;
+				int deviation = 0;
+				int stepCount = 0;
+				while (xDone != xSteps || yDone != ySteps)
 				{
 					if (FishFace.GetAsyncKeyState(27) != 0)
 					{
@@ -593,7 +593,7 @@ namespace FishFace40
 					{
 						return;
 					}
-					if (Math.Abs(num5 + num2) < Math.Abs(num5 + num2 - num))
+					if (Math.Abs(deviation + ySteps) < Math.Abs(deviation + ySteps - xSteps))
 					{
 						if (Xrel > 0)
 						{
@@ -603,12 +603,12 @@ namespace FishFace40
 						{
 							this.XMinusSchritt(MotNr);
 						}
-						num3++;
-						num5 += num2;
+						xDone++;
+						deviation += ySteps;
 					}
 					else
 					{
-						if (Math.Abs(num5 - num) < Math.Abs(num5 + num2 - num))
+						if (Math.Abs(deviation - xSteps) < Math.Abs(deviation + ySteps - xSteps))
 						{
 							if (Yrel > 0)
 							{
@@ -618,8 +618,8 @@ namespace FishFace40
 							{
 								this.YMinusSchritt(MotNr);
 							}
-							num4++;
-							num5 -= num;
+							yDone++;
+							deviation -= xSteps;
 						}
 						else
 						{
@@ -645,15 +645,15 @@ namespace FishFace40
 									this.XmYmDiagonale(MotNr);
 								}
 							}
-							num3++;
-							num4++;
-							num5 += num2 - num;
+							xDone++;
+							yDone++;
+							deviation += ySteps - xSteps;
 						}
 					}
-					num6++;
-					if (this.PlotChange != null && num6 == 10)
+					stepCount++;
+					if (this.PlotChange != null && stepCount == 10)
 					{
-						num6 = 0;
+						stepCount = 0;
 						this.PlotChange(this, MotNr, this.Xact(MotNr), this.Yact(MotNr));
 					}
 				}
