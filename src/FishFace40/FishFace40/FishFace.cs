@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Windows.Forms;
 
 namespace FishFace40
 {
@@ -26,7 +27,7 @@ namespace FishFace40
 		private static extern int umSetMotors(int Handle, int MotorStatus);
 
 		[DllImport("user32.dll")]
-		protected static extern short GetAsyncKeyState(int vKey);
+		protected static extern short GetAsyncKeyState(Keys vKey);
 
 		private int Handle = -1;
 

@@ -175,7 +175,7 @@ namespace FishFace40
 			{
 				while (!base.GetInput(this.EndNrX(MotNr)))
 				{
-					if (FishFace.GetAsyncKeyState(27) != 0)
+					if (FishFace.GetAsyncKeyState(Keys.Escape) != 0)
 					{
 						return;
 					}
@@ -210,7 +210,7 @@ namespace FishFace40
 						{
 							return;
 						}
-						if (FishFace.GetAsyncKeyState(27) != 0)
+						if (FishFace.GetAsyncKeyState(Keys.Escape) != 0)
 						{
 							return;
 						}
@@ -232,7 +232,7 @@ namespace FishFace40
 						{
 							return;
 						}
-						if (FishFace.GetAsyncKeyState(27) != 0)
+						if (FishFace.GetAsyncKeyState(Keys.Escape) != 0)
 						{
 							return;
 						}
@@ -497,7 +497,7 @@ namespace FishFace40
 				this.ClearMotors();
 				while (!base.GetInput(this.EndNrX(MotNr)) && !base.GetInput(this.EndNrY(MotNr)))
 				{
-					if (FishFace.GetAsyncKeyState(27) != 0)
+					if (FishFace.GetAsyncKeyState(Keys.Escape) != 0)
 					{
 						return;
 					}
@@ -511,7 +511,7 @@ namespace FishFace40
 				}
 				while (!base.GetInput(this.EndNrX(MotNr)))
 				{
-					if (FishFace.GetAsyncKeyState(27) != 0)
+					if (FishFace.GetAsyncKeyState(Keys.Escape) != 0)
 					{
 						return;
 					}
@@ -535,7 +535,7 @@ namespace FishFace40
 				}
 				while (!base.GetInput(this.EndNrY(MotNr)))
 				{
-					if (FishFace.GetAsyncKeyState(27) != 0)
+					if (FishFace.GetAsyncKeyState(Keys.Escape) != 0)
 					{
 						return;
 					}
@@ -585,7 +585,7 @@ namespace FishFace40
 				int stepCount = 0;
 				while (xDone != xSteps || yDone != ySteps)
 				{
-					if (FishFace.GetAsyncKeyState(27) != 0)
+					if (FishFace.GetAsyncKeyState(Keys.Escape) != 0)
 					{
 						return;
 					}
